@@ -43,7 +43,7 @@ internal enum BoolQ {
 public static class SBPreferences {
 	
 	static private String keyName;
-	static private String ServerName = "http://www.prefs-portal.example/DBPortal/SBPreferences.php";
+	static public String ServerName = "http://www.prefs-portal.example/DBPortal/SBPreferences.php";
 	static private String HashPassword = "SECRET";
 	
 	static private float lastCallTime = -100;
