@@ -56,6 +56,7 @@ public class ServerPreferencesTests {
 			Assert.Equal("Invalid Empty Preference Key", SBPreferences.Message);
 
 			// stored by another client: a value of a type that SBPreferencesBinder does not admit
+			// (a bare DateTime is written as a primitive, which the binder is never asked about)
 			string data = SBPreferences.EncodeDictionary(new Dictionary<string,object> {{"whenD", new List<DateTime> {DateTime.Now}}});
 			string url = SBPreferences.ServerName + "?Req=PUT&Key=Foreign&CHK=" + SBPreferences.ChkSum("Foreign" + data.Substring(10,30));
 			using (HttpClient client = new HttpClient()) {
