@@ -13,7 +13,7 @@ public class SBGC : MonoBehaviour {
 	public static SBGC i {
 		get {
 			if (instance == null) {
-				instance = (SBGC)GameObject.FindWithTag("GameController").GetComponent(typeof(SBGC));
+				instance = (SBGC)GameObject.FindWithTag("GameController")?.GetComponent(typeof(SBGC));
 				if (instance == null) 
 		        { 
 					Debug.Log("ERROR - No Instance of Game Controller"); 

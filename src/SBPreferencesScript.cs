@@ -73,7 +73,7 @@ public static class SBPreferences {
 		get {
 			if (monobehaviour == null) {
 				GameObject go = new GameObject("zzzPreferenceConnection");
-				monobehaviour = (MonoBehaviour)go.AddComponent(typeof(MonoBehaviour));
+				monobehaviour = (MonoBehaviour)go.AddComponent(typeof(SBPreferencesConnection));
 				if (monobehaviour == null) {
 					Debug.Log("ERROR - create score getter");
 				}
@@ -270,7 +270,7 @@ public static class SBPreferences {
 			message = "Nothing Read - Using Local Preferences";
 			return SBPrefStatus.READY;
 		}
-		else if (dirty || Time.time - lastCallTime > lastCallTimeOut) {	// time sanity
+		else if (dirty || key != keyName || Time.time - lastCallTime > lastCallTimeOut) {	// time sanity
 			
 			if (dirty) {Debug.Log ("WARNING - writing over local values");}
 			
@@ -316,6 +316,7 @@ public static class SBPreferences {
 			if (Time.time - lastCallTime > lastCallTimeOut) {
 				preferenceStatus = SBPrefStatus.ERROR;
 				message = "Timeout";
+				dataSite.Dispose();
 				yield break;
 			}
 			yield return 10;
@@ -353,7 +354,7 @@ public static class SBPreferences {
 			return;
 		}
 		
-		if (dirty && preferenceStatus != SBPrefStatus.BUSY_LOADING || 
+		if ((dirty || key != keyName) && preferenceStatus != SBPrefStatus.BUSY_LOADING || 
 			Time.time - lastCallTime > lastCallTimeOut) {	// time sanity
 			m.StartCoroutine(WritePreferencesCoroutine(key));
 		}
@@ -402,6 +403,7 @@ public static class SBPreferences {
 			if (Time.time - timeout > 10) {
 				preferenceStatus = SBPrefStatus.ERROR;
 				message = "Timeout";
+				dataSite.Dispose();
 				yield break;
 			}
 			yield return 10;
@@ -470,6 +472,11 @@ public static class SBPreferences {
 }
 
 
+// The behaviour that runs SBPreferences' coroutines: the engine adds no bare MonoBehaviour
+sealed class SBPreferencesConnection : MonoBehaviour {
+}
+
+
 // Only lets the deserializer load the dictionary and the basic value types
 sealed class SBPreferencesBinder : SerializationBinder {
 
@@ -529,7 +536,7 @@ public class SBPreferencesGUI : MonoBehaviour {
 		val1 = SBPreferences.GetString("Key1","Empty");
 		val2 = SBPreferences.GetString("Key2","Empty");
 		val3 = SBPreferences.GetString("Key3","Empty");
-		val  = SBPreferences.GetString("Key4","Empty");
+		val  = SBPreferences.GetString(key,"Empty");
 	}
 	
 	
@@ -556,7 +563,7 @@ public class SBPreferencesGUI : MonoBehaviour {
 				SBPreferences.SetString("Key1",val1);
 				SBPreferences.SetString("Key2",val2);
 				SBPreferences.SetString("Key3",val3);
-				SBPreferences.SetString("Key4",val);
+				SBPreferences.SetString(key,val);
 				SBLog("Writing Database: SBPreferences");
 				// write to server dictionary
 				SBPreferences.WritePreferences(OnLineDictionary);

@@ -36,6 +36,13 @@ public class ServerPreferencesTests {
 			Assert.Equal(42, SBPreferences.GetInt("i"));
 			Assert.Equal(0.25f, SBPreferences.GetFloat("f"));
 			Assert.Equal("text", SBPreferences.GetString("s"));
+
+			// the same clean dictionary under another name, at once
+			SBPreferences.WritePreferences("Copy");
+			Loopback.Frames();
+			SBPreferences.DeleteAll("");
+			Read("Copy");
+			Assert.Equal(42, SBPreferences.GetInt("i"));
 		}
 	}
 
@@ -73,6 +80,9 @@ public class ServerPreferencesTests {
 			Read("Clean");
 			Assert.Equal(SBPrefStatus.READY, SBPreferences.ReadPreferences("Clean"));
 			Assert.Equal("Nothing Read - Using Local Preferences", SBPreferences.Message);
+			Assert.Equal(SBPrefStatus.BUSY_LOADING, SBPreferences.ReadPreferences("Never"));
+			Loopback.Frames();
+			Assert.Equal("NO DATA", SBPreferences.Message);
 		}
 	}
 

@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
@@ -37,6 +38,10 @@ namespace UnityEngine {
 
 		public Component AddComponent(Type type)
 		{
+			if (type == typeof(MonoBehaviour)) {	// as in the engine: the base class is no script, so nothing is added
+				Debug.LogError("AddComponent: MonoBehaviour itself can't be added, only a script derived from it");
+				return null;
+			}
 			Component component = (Component)Activator.CreateInstance(type);
 			component.gameObject = this;
 			components.Add(component);
@@ -129,8 +134,9 @@ namespace UnityEngine {
 		}
 	}
 
-	public class WWW {
+	public class WWW : IDisposable {
 		static private readonly HttpClient client = new HttpClient();
+		private readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		private readonly Task request;
 
 		public string error {get; private set;}
@@ -153,19 +159,25 @@ namespace UnityEngine {
 			try {
 				HttpResponseMessage reply;
 				if (postData == null) {
-					reply = await client.GetAsync(url);
+					reply = await client.GetAsync(url, cancel.Token);
 				}
 				else {
 					ByteArrayContent content = new ByteArrayContent(postData);
 					content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
-					reply = await client.PostAsync(url, content);
+					reply = await client.PostAsync(url, content, cancel.Token);
 				}
-				text = await reply.Content.ReadAsStringAsync();
+				text = await reply.Content.ReadAsStringAsync(cancel.Token);
 				if (!reply.IsSuccessStatusCode) error = (int)reply.StatusCode + " " + reply.ReasonPhrase;
 			}
 			catch (Exception e) {
 				error = e.Message;
 			}
+		}
+
+		// stops the request: a request still running ends with an error
+		public void Dispose()
+		{
+			cancel.Cancel();
 		}
 
 		static public string EscapeURL(string s)
